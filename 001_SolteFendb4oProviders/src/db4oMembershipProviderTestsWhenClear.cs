@@ -6,7 +6,8 @@ using System.Collections.Specialized;
 using System.Web.Security;
 using Db4objects.Db4o;
 using NUnit.Framework;
-using db4oProviders;
+using SolteFen.Providers;
+using User = SolteFen.Providers.User;
 namespace SolteFen.db4oProviders
 {
 	/// <summary>
@@ -76,14 +77,15 @@ namespace SolteFen.db4oProviders
 		/// <summary>
 		/// Membership.Providers is read-only once ASP.NET has loaded its configuration, so Add and
 		/// Remove would throw without this. It clears the private _ReadOnly field of
-		/// ProviderCollection by reflection. If that field were renamed, GetField would return null
+		/// ProviderCollection (readOnly on Mono) by reflection. If that field were renamed, GetField would return null
 		/// and every setup and teardown would fail with a NullReferenceException.
 		/// </summary>
 		private void SetReadWrite()
 		{
-			typeof(System.Configuration.Provider.ProviderCollection)
+			(typeof(System.Configuration.Provider.ProviderCollection)
 				.GetField("_ReadOnly",
 						  BindingFlags.Instance | BindingFlags.NonPublic)
+			 ?? typeof(System.Configuration.Provider.ProviderCollection).GetField("readOnly", BindingFlags.Instance | BindingFlags.NonPublic))
 				.SetValue(Membership.Providers, false);
 		}
 

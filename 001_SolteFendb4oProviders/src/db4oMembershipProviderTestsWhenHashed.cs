@@ -5,7 +5,8 @@ using NUnit.Framework;
 using System;
 using System.IO;
 using System.Web.Security;
-using db4oProviders;
+using SolteFen.Providers;
+using User = SolteFen.Providers.User;
 using System.Collections.Specialized;
 
 namespace SolteFen.db4oProviders
@@ -76,8 +77,8 @@ namespace SolteFen.db4oProviders
             Type t = typeof(ProviderCollection);
             // The field name is looked up by reflection, so GetField returns null and the next
             // line throws if the framework's ProviderCollection ever lacks a non-public instance
-            // field named "_ReadOnly".
-            FieldInfo fi = t.GetField("_ReadOnly", BindingFlags.Instance | BindingFlags.NonPublic);
+            // field named "_ReadOnly" or, as on Mono, "readOnly".
+            FieldInfo fi = t.GetField("_ReadOnly", BindingFlags.Instance | BindingFlags.NonPublic) ?? t.GetField("readOnly", BindingFlags.Instance | BindingFlags.NonPublic);
             fi.SetValue(Membership.Providers, false);
         }
 

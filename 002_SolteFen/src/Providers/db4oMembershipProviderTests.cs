@@ -33,9 +33,9 @@ namespace SolteFen.Providers
             // so Add and Remove throw unless this private flag is cleared first.
             Type t = typeof(ProviderCollection);
 
-            // This depends on the private field name inside ProviderCollection; if the field is
-            // not found, fi is null and the next line throws NullReferenceException.
-            FieldInfo fi = t.GetField("_ReadOnly", BindingFlags.NonPublic | BindingFlags.Instance);
+            // This depends on the private field name inside ProviderCollection (Mono calls it
+            // readOnly); if neither is found, fi is null and the next line throws NullReferenceException.
+            FieldInfo fi = t.GetField("_ReadOnly", BindingFlags.NonPublic | BindingFlags.Instance) ?? t.GetField("readOnly", BindingFlags.NonPublic | BindingFlags.Instance);
             // Only the static Membership.Providers collection is unlocked; any other
             // ProviderCollection keeps its own flag.
             fi.SetValue(Membership.Providers, false);
@@ -232,7 +232,7 @@ namespace SolteFen.Providers
         }
 
         [Test]
-        [ExpectedException(typeof(MembershipPasswordException), "The supplied user name is not found.")]
+        [ExpectedException(typeof(MembershipPasswordException), ExpectedMessage = "The supplied user name is not found.")]
         public void GetPassword_BadUsername()
         {
             MembershipCreateStatus status;
@@ -242,7 +242,7 @@ namespace SolteFen.Providers
         }
 
         [Test]
-        [ExpectedException(typeof(MembershipPasswordException), "The supplied user is locked out.")]
+        [ExpectedException(typeof(MembershipPasswordException), ExpectedMessage = "The supplied user is locked out.")]
         public void GetPassword_LockedOut()
         {
             MembershipCreateStatus status;
@@ -259,7 +259,7 @@ namespace SolteFen.Providers
 
 
         [Test]
-        [ExpectedException(typeof(MembershipPasswordException), "Incorrect password answer.")]
+        [ExpectedException(typeof(MembershipPasswordException), ExpectedMessage = "Incorrect password answer.")]
         public void GetPassword_WrongAnswer()
         {
             MembershipCreateStatus status;
@@ -363,7 +363,7 @@ namespace SolteFen.Providers
         }
 
         [Test]
-        [ExpectedException(typeof(ProviderException), "The supplied user name is not found.")]
+        [ExpectedException(typeof(ProviderException), ExpectedMessage = "The supplied user name is not found.")]
         public void ResetPassword_WrongUsername()
         {
             MembershipCreateStatus status;
@@ -373,7 +373,7 @@ namespace SolteFen.Providers
         }
 
         [Test]
-        [ExpectedException(typeof(ProviderException), "Password answer required for password reset.")]
+        [ExpectedException(typeof(ProviderException), ExpectedMessage = "Password answer required for password reset.")]
         public void ResetPassword_WrongPasswordAnswer()
         {
             MembershipCreateStatus status;
@@ -383,7 +383,7 @@ namespace SolteFen.Providers
         }
 
         [Test]
-        [ExpectedException(typeof(MembershipPasswordException), "The supplied user is locked out.")]
+        [ExpectedException(typeof(MembershipPasswordException), ExpectedMessage = "The supplied user is locked out.")]
         public void ResetPassword_UserLockedOut()
         {
             MembershipCreateStatus status;
@@ -550,9 +550,9 @@ namespace SolteFen.Providers
                     // A shift of one day puts both dates well outside the online window.
                     user.LastActivityDate = DateTime.Now.AddDays(-1);
                     user.LastLoginDate    = DateTime.Now.AddDays(-1);
-                    // Set stores the changed object, and disposing the container closes the file
+                    // Store saves the changed object, and disposing the container closes the file
                     // so the provider can open it again.
-                    db.Set(user);
+                    db.Store(user);
                 }
             }
             // With every activity date a day old, no user counts as online.
