@@ -40,6 +40,15 @@ namespace SolteFen.Providers
         private bool                     requiresUniqueEmail;
 
 
+        /// <summary>
+        /// The constructor ASP.NET calls when it creates the provider from configuration: the
+        /// connection strings and the machine key are the application's own.
+        /// </summary>
+        public db4oMembershipProvider()
+            : this(new ConfigurationConnectionStringStore(), new MachineKeyValidationKeyInfo())
+        {
+        }
+
         public db4oMembershipProvider(IConnectionStringStore connectionStringStore, IValidationKeyInfo validationKeyInfo)
         {
             this.connectionStringStore = connectionStringStore;
