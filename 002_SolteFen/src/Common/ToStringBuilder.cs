@@ -76,8 +76,8 @@ namespace SolteFen.Common
 		{
 			if (null == o) return AppendNull();
 			if (o is string) return Append((string) o);
-			if (o is IList) return Append((IList) o);
-			if (o is IDictionary) return Append((IDictionary) o);
+			if (o is IList) return AppendMember(ToString((IList) o));
+			if (o is IDictionary) return AppendMember(ToString((IDictionary) o));
 			return AppendMember(o);
 		}
 
@@ -98,17 +98,17 @@ namespace SolteFen.Common
 			return AppendMember(ToString(s));
 		}
 
-		private ToStringBuilder Append(IList list)
+		private string ToString(IList list)
 		{
 			ToStringBuilder builder = new ToStringBuilder(list);
 			foreach (object item in list)
 			{
 				builder.Append(item);
 			}
-			return AppendMember(builder.ToString());
+			return builder.ToString();
 		}
 
-		private ToStringBuilder Append(IDictionary dictionary)
+		private string ToString(IDictionary dictionary)
 		{
 			ToStringBuilder builder = new ToStringBuilder(dictionary);
 			// Entries appear in the order the dictionary enumerates its keys, so two equal
@@ -121,7 +121,7 @@ namespace SolteFen.Common
 				builder.AppendString(ToString(dictionary[key]));
 				builder.AppendString(")");
 			}
-			return AppendMember(builder.ToString());
+			return builder.ToString();
 		}
 
 		private ToStringBuilder AppendMember(object o)
@@ -142,6 +142,8 @@ namespace SolteFen.Common
 			if (null == o) return "null";
 			if (o is string) return ToString((string) o);
 			if (o is ValueType) return ToString((ValueType) o);
+			if (o is IList) return ToString((IList) o);
+			if (o is IDictionary) return ToString((IDictionary) o);
 			return ByReflection(o);
 		}
 
