@@ -19,7 +19,7 @@ namespace SolteFen.Common
         private class Polygon : Shape
         {
             public int       sides;
-            public string    note;
+            public string    note = null;
             public Shape     inner;
             public ArrayList list      = new ArrayList();
             public Hashtable dictionary = new Hashtable();
