@@ -130,6 +130,12 @@ namespace SolteFen.Common
             square.inner = new Shape("inner");
             Assert.AreEqual("(Polygon 'square' 4 null (Shape 'inner') (ArrayList 'a' (ArrayList 1 2)) (Hashtable ('k' (ArrayList 3))))",
                             ToStringBuilder.ByReflection(square));
+
+            Polygon child = new Polygon("child", 3);
+            child.inner = square;
+            square.inner = child;
+            Assert.AreEqual("(Polygon 'square' 4 null (Polygon 'child' 3 null (Polygon ...) (ArrayList) (Hashtable)) (ArrayList 'a' (ArrayList 1 2)) (Hashtable ('k' (ArrayList 3))))",
+                            ToStringBuilder.ByReflection(square), "a cycle ends at the object already being described");
         }
     }
 }

@@ -15,39 +15,56 @@ namespace SolteFen.Common
 		/// </remarks>
 		public static string ByReflection(object o)
 		{
-			HierarchyExtractor extractor = new HierarchyExtractor();
-			Type[] hierarchy = extractor.Extract(o.GetType());
-
-			// Extract lists the type first and object last; reversing makes base-class fields
-			// print before derived ones.
-			Array.Reverse(hierarchy);
-
-			ToStringBuilder builder = new ToStringBuilder(o);
-
-			foreach (System.Type type in hierarchy)
+			// An object that is already being described further up prints as its type name and
+			// "...", so an object graph with a cycle still terminates.
+			if (null == described) described = new ArrayList();
+			foreach (object outer in described)
 			{
-				// DeclaredOnly stops a base field from being printed again at each subclass level.
-				FieldInfo[] fields = type.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-				foreach (FieldInfo field in fields)
+				if (ReferenceEquals(outer, o)) return "(" + o.GetType().Name + " ...)";
+			}
+			described.Add(o);
+			try
+			{
+				HierarchyExtractor extractor = new HierarchyExtractor();
+				Type[] hierarchy = extractor.Extract(o.GetType());
+
+				// Extract lists the type first and object last; reversing makes base-class fields
+				// print before derived ones.
+				Array.Reverse(hierarchy);
+
+				ToStringBuilder builder = new ToStringBuilder(o);
+
+				foreach (System.Type type in hierarchy)
 				{
-					object value = field.GetValue(o);
-					// Nested class objects recurse, so an object graph with a cycle never
-					// terminates.
-					if (value == null || value is ValueType || value is string || value is IList || value is IDictionary)
+					// DeclaredOnly stops a base field from being printed again at each subclass level.
+					FieldInfo[] fields = type.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+					foreach (FieldInfo field in fields)
 					{
-						builder.Append(value);
-					}
-					else
-					{
-						// The nested result is already parenthesised, so it is added as a member
-						// and not sent through Append again.
-						builder.AppendMember(ByReflection(value));
+						object value = field.GetValue(o);
+						// Nested class objects recurse.
+						if (value == null || value is ValueType || value is string || value is IList || value is IDictionary)
+						{
+							builder.Append(value);
+						}
+						else
+						{
+							// The nested result is already parenthesised, so it is added as a member
+							// and not sent through Append again.
+							builder.AppendMember(ByReflection(value));
+						}
 					}
 				}
-			}
 
-			return builder.ToString();
+				return builder.ToString();
+			}
+			finally
+			{
+				described.RemoveAt(described.Count - 1);
+			}
 		}
+
+		[ThreadStatic]
+		private static ArrayList described;
 
 		public class HierarchyExtractor
 		{
