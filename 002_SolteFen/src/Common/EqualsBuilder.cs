@@ -116,11 +116,12 @@ namespace SolteFen.Common
 			}
 			else
 			{
-				// Equal counts plus a matching value for every key of dict1 is taken as equality;
-				// a key missing from dict2 relies on what dict2's indexer returns.
+				// Equal counts plus a matching value in dict2 for every key of dict1 is taken as
+				// equality; a key missing from dict2 makes them unequal.
 				foreach (object key in dict1.Keys)
 				{
-					Append(dict1[key], dict2[key]);
+					if (!dict2.Contains(key)) equal = false;
+					else Append(dict1[key], dict2[key]);
 				}
 			}
 		}
