@@ -599,8 +599,8 @@ namespace SolteFen.db4oProviders
 				provider.ValidateUser("username1", "blarf");
 			bool unlocked = provider.UnlockUser("blarf");
 			Assert.IsFalse(unlocked, "Should have failed");
-			provider.UnlockUser("username1");
-			Assert.IsFalse(unlocked, "Should have succeeded");
+			unlocked = provider.UnlockUser("username1");
+			Assert.IsTrue(unlocked, "Should have succeeded");
 			provider.GetPassword("username1", "passwordA1");
 		}
 
