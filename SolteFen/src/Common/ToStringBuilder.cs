@@ -34,7 +34,7 @@ namespace SolteFen.Common
 
 				ToStringBuilder builder = new ToStringBuilder(o);
 
-				foreach (System.Type type in hierarchy)
+				foreach (Type type in hierarchy)
 				{
 					// DeclaredOnly stops a base field from being printed again at each subclass level.
 					FieldInfo[] fields = type.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
@@ -168,7 +168,7 @@ namespace SolteFen.Common
 		{
 			// Strings are wrapped in single quotes, so "null" the word and a null value read
 			// differently.
-			return "\u0027" + s + "\u0027";
+			return "'" + s + "'";
 		}
 
 		private string ToString(ValueType vt)
