@@ -143,7 +143,7 @@ namespace SolteFen.Providers
                 LastPasswordChangedDate = now,
                 LastLockoutDate         = DateTime.MinValue,
             };
-            MembershipCreateStatus result = Use(db =>
+            status = Use(db =>
             {
                 if (null != Find(db, username))
                     return MembershipCreateStatus.DuplicateUserName;
@@ -152,8 +152,7 @@ namespace SolteFen.Providers
                 db.Store(user);
                 return MembershipCreateStatus.Success;
             });
-            status = result;
-            return MembershipCreateStatus.Success == result ? ToMembershipUser(user) : null;
+            return MembershipCreateStatus.Success == status ? ToMembershipUser(user) : null;
         }
 
         public override bool ValidateUser(string username, string password)
